@@ -24,7 +24,7 @@ namespace WNMPLight
         public const string ROOTP = "rootp";
         public const string PROJECTSFOLDER = "projects";
         public static IsolatedStorageFile isoStore = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Assembly, null, null);
-        public static string StorageRoot = isoStore.GetType().GetField("m_RootDir", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(isoStore).ToString();
+        public static string StorageRoot = isoStore.GetType().GetField("m_RootDir", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(isoStore)?.ToString();
         public static string MinimizeNotification = "minimized";
         static readonly HttpClient client = new HttpClient();
 

@@ -77,6 +77,7 @@ namespace WNMPLight
                 try
                 {
                     Process.Start(processInfo);
+                    Environment.Exit(0);
                 }
                 catch (System.ComponentModel.Win32Exception)
                 {
@@ -123,8 +124,8 @@ namespace WNMPLight
                 .ContinueWith(_ =>
                 {
                     CreationDone(pj);
+                    UpdateHistory();
                 }, uiScheduler);
-                UpdateHistory();
         }
 
         private void CreationDone(Project pr)

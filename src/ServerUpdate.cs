@@ -1,0 +1,8 @@
+namespace WNMPLight
+{
+    public class ServerUpdate
+    {
+        public double Version { get; set; }
+        public string Url { get; set; }
+    }
+}
