@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace WNMPLight
 {
@@ -27,6 +29,21 @@ namespace WNMPLight
                     return;
                 }
             }
+            if (Wnmp.SETTINGS.RunAllOnStartup)
+            {
+                Wnmp.StartServices();
+            }
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Interval = TimeSpan.FromSeconds(Wnmp.SETTINGS.CheckInterval);
+            timer.Tick += delegate
+            {
+                if (Wnmp.SETTINGS.AutoStartStopped)
+                {
+                    Wnmp.StartServices();
+                }
+                timer.Interval = TimeSpan.FromSeconds(Wnmp.SETTINGS.CheckInterval);
+            };
+            timer.Start();
         }
 
         private void BtnManager_Click(object sender, RoutedEventArgs e)

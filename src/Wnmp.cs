@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.ServiceProcess;
 using System.Text;
 using Microsoft.Win32;
 
@@ -12,6 +13,7 @@ namespace WNMPLight
         public const double APP_VERSION = 1.0;
         public const string APP_NAME = "WNMPLight";
         public const string RUNKEY = @"Software\Microsoft\Windows\CurrentVersion\Run";
+        public static readonly string[] SERVICES = { "nginx", "MySQL", "php" };
         public static Settings SETTINGS = new Settings();
         public static string EXE = Assembly.GetExecutingAssembly().Location;
         public static string BASE = Path.GetDirectoryName(EXE);
@@ -93,6 +95,27 @@ namespace WNMPLight
             {
                 string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 File.WriteAllLines(Path.Combine(desktop, "WNMP Light.url"), new string[] { "[InternetShortcut]", "URL=file:///" + EXE.Replace('\\', '/'), "IconFile=" + EXE, "IconIndex=0" });
+            }
+        }
+
+        internal static void StartServices()
+        {
+            foreach (string name in SERVICES)
+            {
+                try
+                {
+                    using (ServiceController sc = new ServiceController(name))
+                    {
+                        if (sc.Status == ServiceControllerStatus.Stopped)
+                        {
+                            sc.Start();
+                        }
+                    }
+                }
+                catch (InvalidOperationException e)
+                {
+                    Logit(name + ": " + e.Message);
+                }
             }
         }
 
