@@ -27,6 +27,7 @@ namespace WNMPLight
         public static string StorageRoot = isoStore.GetType().GetField("m_RootDir", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(isoStore)?.ToString();
         public static string MinimizeNotification = "minimized";
         static readonly HttpClient client = new HttpClient();
+        public static string UpdateServer = "http://203.0.113.10/wnmpAPI/";
 
         internal static void InitConf()
         {
@@ -140,7 +141,7 @@ namespace WNMPLight
                 };
 
                 var content = new FormUrlEncodedContent(values);
-                var response = await client.PostAsync("http://203.0.113.10/wnmpAPI/", content);
+                var response = await client.PostAsync(UpdateServer, content);
 
                 var responseString = await response.Content.ReadAsStringAsync();
                 return responseString;

@@ -14,7 +14,7 @@ namespace WNMPLight
             InitializeComponent();
         }
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             Manager.RunAsAdmin();
             Conf.InitConf();
@@ -44,6 +44,11 @@ namespace WNMPLight
                 timer.Interval = TimeSpan.FromSeconds(Wnmp.SETTINGS.CheckInterval);
             };
             timer.Start();
+            ServerUpdate update = Conf.ReadServerUpdate(await Conf.CheckUpdatesOnline());
+            if (update != null && update.Version > Wnmp.APP_VERSION)
+            {
+                MessageBox.Show("WNMP Light " + update.Version + " is available: " + update.Url, "WNMP Light", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
         }
 
         private void BtnManager_Click(object sender, RoutedEventArgs e)
