@@ -27,7 +27,7 @@ namespace WNMPLight
         public static string StorageRoot = isoStore.GetType().GetField("m_RootDir", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(isoStore)?.ToString();
         public static string MinimizeNotification = "minimized";
         static readonly HttpClient client = new HttpClient();
-        public static string UpdateServer = "http://203.0.113.10/wnmpAPI/";
+        public static string UpdateServer = "https://203.0.113.10/wnmpAPI/";
 
         internal static void InitConf()
         {

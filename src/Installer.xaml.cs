@@ -35,8 +35,16 @@ namespace WNMPLight
             {
                 Wnmp.Install(dbpass, createicon);
             })
-            .ContinueWith(_ =>
+            .ContinueWith(t =>
             {
+                if (t.IsFaulted)
+                {
+                    LblErr.Foreground = System.Windows.Media.Brushes.Red;
+                    LblErr.Content = t.Exception.InnerException.Message;
+                    pgInstall.Visibility = System.Windows.Visibility.Hidden;
+                    BtnInstall.IsEnabled = true;
+                    return;
+                }
                 InstallDone();
             }, uiScheduler);
         }

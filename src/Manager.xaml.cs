@@ -121,8 +121,12 @@ namespace WNMPLight
                 {
                     Wnmp.WriteSiteConf(pj);
                 })
-                .ContinueWith(_ =>
+                .ContinueWith(t =>
                 {
+                    if (t.IsFaulted)
+                    {
+                        System.Windows.MessageBox.Show(t.Exception.InnerException.Message, "WNMP Light", MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    }
                     CreationDone(pj);
                     UpdateHistory();
                 }, uiScheduler);
@@ -169,7 +173,13 @@ namespace WNMPLight
             Settings settings = new Settings();
             settings.RunOnStartup = SettingRunOnStartup.IsChecked.Value;
             settings.RunAllOnStartup = SettingRunAllOnStartup.IsChecked.Value;
-            settings.CheckInterval = Convert.ToInt32(TxtSettingCheckInterval.Text);
+            int interval;
+            if (!int.TryParse(TxtSettingCheckInterval.Text, out interval) || interval <= 0)
+            {
+                System.Windows.MessageBox.Show("Check interval must be a whole number of seconds", "WNMP Light", MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                return;
+            }
+            settings.CheckInterval = interval;
             settings.AutoStartStopped = SettingAutoStartStopped.IsChecked.Value;
             if (SettingRunOnStartup.IsChecked == true)
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
 namespace WNMPLight
@@ -89,7 +90,10 @@ namespace WNMPLight
         internal static void Install(string dbpass, bool createicon)
         {
             Directory.CreateDirectory(WWWBASE);
-            Run(MYSQLADMIN, "-u root password \"" + dbpass + "\"");
+            if (!Run(MYSQLADMIN, "-u root password \"" + Regex.Replace(Regex.Replace(dbpass, @"(\\*)$", "$1$1"), @"(\\*)""", @"$1$1\""") + "\""))
+            {
+                throw new InvalidOperationException("Could not set the MySQL root password, see " + LOGFILE);
+            }
             Conf.WriteConf(Conf.ROOTP, dbpass);
             if (createicon)
             {
@@ -119,7 +123,7 @@ namespace WNMPLight
             }
         }
 
-        static void Run(string exe, string args)
+        static bool Run(string exe, string args)
         {
             ProcessStartInfo info = new ProcessStartInfo(exe, args);
             info.WorkingDirectory = Path.GetDirectoryName(exe);
@@ -134,11 +138,13 @@ namespace WNMPLight
                     {
                         Logit(exe + " exited with " + p.ExitCode);
                     }
+                    return p.ExitCode == 0;
                 }
             }
             catch (System.ComponentModel.Win32Exception e)
             {
                 Logit(exe + ": " + e.Message);
+                return false;
             }
         }
     }

@@ -16,14 +16,33 @@ namespace WNMPLight.Tests
             Directory.CreateDirectory(desktop);
             string icon = Path.Combine(desktop, "WNMP Light.url");
             File.Delete(icon);
-            string pass = Layout.UniqueName();
+            string pass = Layout.UniqueName() + "\"a\\";
 
             Wnmp.Install(pass, true);
 
-            Assert.Equal(0, Layout.Run("mysql", "--protocol=TCP -h 127.0.0.1 -u root -p" + pass + " -e \"SELECT 1\""));
+            Environment.SetEnvironmentVariable("MYSQL_PWD", pass);
+            Assert.Equal(0, Layout.Run("mysql", "--protocol=TCP -h 127.0.0.1 -u root -e \"SELECT 1\""));
+            Environment.SetEnvironmentVariable("MYSQL_PWD", null);
             Assert.Equal(pass, Conf.ReadConf(Conf.ROOTP));
             Assert.True(Directory.Exists(Wnmp.WWWBASE));
             Assert.True(File.Exists(icon));
+        }
+
+        [Fact]
+        public void InstallStoresNoPasswordWhenMysqladminFails()
+        {
+            string mysqladmin = Wnmp.MYSQLADMIN;
+            Wnmp.MYSQLADMIN = Path.Combine(Path.GetDirectoryName(mysqladmin), "missing.exe");
+            string pass = Layout.UniqueName();
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => Wnmp.Install(pass, false));
+                Assert.NotEqual(pass, Conf.ReadConf(Conf.ROOTP));
+            }
+            finally
+            {
+                Wnmp.MYSQLADMIN = mysqladmin;
+            }
         }
     }
 }
