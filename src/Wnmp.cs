@@ -90,7 +90,9 @@ namespace WNMPLight
         internal static void Install(string dbpass, bool createicon)
         {
             Directory.CreateDirectory(WWWBASE);
-            if (!Run(MYSQLADMIN, "-u root password \"" + Regex.Replace(Regex.Replace(dbpass, @"(\\*)$", "$1$1"), @"(\\*)""", @"$1$1\""") + "\""))
+            // Quoted by the command line's rules: backslashes before a quote or the end are doubled, quotes escaped
+            string quoted = Regex.Replace(Regex.Replace(dbpass, @"(\\*)$", "$1$1"), @"(\\*)""", @"$1$1\""");
+            if (!Run(MYSQLADMIN, "-u root password \"" + quoted + "\""))
             {
                 throw new InvalidOperationException("Could not set the MySQL root password, see " + LOGFILE);
             }
