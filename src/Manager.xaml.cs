@@ -100,9 +100,9 @@ namespace WNMPLight
                 return;
             }
             bool changehosts = CheckHosts.IsChecked.Value;
-            bool searchindex = CheckPhp.IsChecked.Value;
+            bool phpon = CheckPhp.IsChecked.Value;
             Project pj = new Project(name);
-            pj.PhpOn = searchindex;
+            pj.PhpOn = phpon;
             pj.WriteHosts = changehosts;
             if (Directory.Exists(Wnmp.WWWBASE + pj.Name))
             {
@@ -145,11 +145,11 @@ namespace WNMPLight
             {
                 BtnToolbarFolder.Click -= folderClick;
             }
-            homeClick = delegate(object e, RoutedEventArgs i)
+            homeClick = delegate(object sender, RoutedEventArgs args)
             {
                 Process.Start(pr.Url);
             };
-            folderClick = delegate(object e, RoutedEventArgs i)
+            folderClick = delegate(object sender, RoutedEventArgs args)
             {
                 Process.Start(pr.Folder);
             };
