@@ -38,9 +38,8 @@ namespace WNMPLight
             else
             {
                 JavaScriptSerializer JSerializer = new JavaScriptSerializer();
-                Settings deserializedCollection = Wnmp.SETTINGS = new Settings();
-                string DCollection = JSerializer.Serialize(deserializedCollection);
-                Conf.WriteConf(SETTINGFILE, DCollection);
+                Wnmp.SETTINGS = new Settings();
+                Conf.WriteConf(SETTINGFILE, JSerializer.Serialize(Wnmp.SETTINGS));
             }
         }
 
@@ -105,23 +104,19 @@ namespace WNMPLight
         internal static string SerializeProject(Project p)
         {
             JavaScriptSerializer JSerializer = new JavaScriptSerializer();
-            string DCollection = JSerializer.Serialize(p);
-            return DCollection;
+            return JSerializer.Serialize(p);
         }
 
         internal static void SaveSettings(Settings s)
         {
             JavaScriptSerializer JSerializer = new JavaScriptSerializer();
-            string DCollection = JSerializer.Serialize(s);
-            Conf.WriteConf(SETTINGFILE, DCollection);
+            Conf.WriteConf(SETTINGFILE, JSerializer.Serialize(s));
         }
 
         internal static Settings GetConf()
         {
             JavaScriptSerializer JSerializer = new JavaScriptSerializer();
-            string s = ReadConf(SETTINGFILE);
-            Settings o = JSerializer.Deserialize<Settings>(s);
-            return o;
+            return JSerializer.Deserialize<Settings>(ReadConf(SETTINGFILE));
         }
 
         internal static object DeserializeVal(string val)
@@ -143,8 +138,7 @@ namespace WNMPLight
                 var content = new FormUrlEncodedContent(values);
                 var response = await client.PostAsync(UpdateServer, content);
 
-                var responseString = await response.Content.ReadAsStringAsync();
-                return responseString;
+                return await response.Content.ReadAsStringAsync();
 
             }
             catch (ArgumentException)
@@ -165,8 +159,7 @@ namespace WNMPLight
             try
             {
                 JavaScriptSerializer JSerializer = new JavaScriptSerializer();
-                var o = JSerializer.Deserialize<ServerUpdate>(response);
-                return o;
+                return JSerializer.Deserialize<ServerUpdate>(response);
             }
             catch (ArgumentException e)
             {
